@@ -1,0 +1,187 @@
+using System;
+using System.Drawing;
+
+using Microsoft.DirectX;
+using Microsoft.DirectX.Direct3D;
+using MathLib;
+using ScreenLib;
+
+namespace World
+{
+	/// <summary>
+	/// Summary description for HeightMap.
+	/// </summary>
+	public partial class HeightMap
+	{
+		private int width = 0;
+		private int Width
+		{
+			get{ return width;}
+		}
+		private int height = 0;
+		private int Height
+		{
+			get{ return height;}
+		}
+		
+		float[] heightMap = null;
+		Vector3[] normalBuffer = null;
+		
+		/// <summary>
+		/// Makes a deep copy of the source's heights and normals.
+		/// </summary>
+		public HeightMap(HeightMap h)
+		{
+			width = h.Width;
+			height = h.Height;
+			
+			heightMap = new float[width*height];
+			h.heightMap.CopyTo(heightMap,0);
+			
+			normalBuffer = new Vector3[width*height];
+			h.normalBuffer.CopyTo(normalBuffer, 0);
+		}
+		
+		/// <summary>
+		/// The area must lie inside the source map; there are no bounds checks.
+		/// </summary>
+		public HeightMap(HeightMap h, Rectangle area)
+		{
+			width = area.Width;
+			height = area.Height;
+			
+			heightMap = new float[width*height];
+			normalBuffer = new Vector3[width*height];
+			
+			for(int y = 0; y < height; y++)
+				for(int x = 0; x < width; x++)
+				{
+					heightMap[x+y*width] = h.GetHeight(area.X+x, area.Y+y);
+					normalBuffer[x+y*width] = h.GetNormal(area.X+x, area.Y+y);
+				}
+		}
+				
+		/// <summary>
+		/// Data is stored row by row, so (x, y) is at x + y*width; for width 64, (3,2) is index
+		/// 131.
+		/// </summary>
+		public Vector3 GetNormal(int x, int y)
+		{
+			return normalBuffer[x+y*width];
+		}
+		public void SetNormal(int x, int y, Vector3 n)
+		{
+			normalBuffer[x+y*width] = n;
+		}
+		public float GetHeight(int x, int y)
+		{
+			return heightMap[x+y*width];
+		}
+		public void SetHeight(int x, int y, float value)
+		{
+			heightMap[x+y*width] = value;
+		}
+		
+		/// <summary>
+		/// Finds the normal at a world position by cutting the triangle there with a plane of
+		/// normal +X, interpolating the normals along the two edges the plane crosses, then between
+		/// those two edge points.
+		/// </summary>
+		public Vector3 GetSmoothedNormal(float wx, float wy, float spacing)
+		{
+			Vector3[] tri = GetTriangleAtPosition(wx,wy,spacing);
+			
+			Plane plane;
+			
+			Vector3 v2, v3, v1, n1, n2, n3;
+			v2 = tri[0];
+			v3 = tri[1];
+			v1 = tri[2];
+			// Each normal is stored in reverse order to its vertex, so n3 belongs to v2, n2 to v3
+			// and n1 to v1.
+			n3 = tri[3];
+			n2 = tri[4];
+			n1 = tri[5];
+			
+			Vector3 planeNormal = new Vector3(1,0,0);
+			//get height at our spot, so we can get a point to plug into our planeNormal so we
+			//can compute the plane
+			Vector3 ret;
+			float newY = this.GetHeightAtPosition(wx, wy, spacing, out ret);
+			Vector3 location = new Vector3(wx, newY, wy); 
+			plane = Plane.FromPointNormal(location,planeNormal);
+			
+			//compute the signed distance of each triangle point to the plane, so we
+			//can tell which edges the plane crosses
+			float planeResult1 = plane.A * v2.X + plane.B * v2.Y + plane.C * v2.Z + plane.D;
+			float planeResult2 = plane.A * v3.X + plane.B * v3.Y + plane.C * v3.Z + plane.D;
+			float planeResult3 = plane.A * v1.X + plane.B * v1.Y + plane.C * v1.Z + plane.D;
+			
+			PhongShadedLine[] psl = new PhongShadedLine[2];
+			psl.Initialize();
+			
+			int numLinesFound = 0;
+			// A product <= 0 means the edge ends lie on opposite sides of the plane or one touches
+			// it; the inequality test drops edges lying wholly in the plane.
+			if(planeResult1 * planeResult2 <= 0.0f && planeResult1 != planeResult2)
+			{
+				//intersection with v2-v3
+				psl[numLinesFound].PointA = v2;
+				psl[numLinesFound].NormalA = n3;
+				psl[numLinesFound].PointB = v3;
+				psl[numLinesFound].NormalB = n2;
+				numLinesFound++;
+			}
+			
+			if(planeResult1 * planeResult3 <= 0.0f && planeResult1 != planeResult3)
+			{
+				//intersection with v2-v1
+				psl[numLinesFound].PointA = v2;
+				psl[numLinesFound].NormalA = n3;
+				psl[numLinesFound].PointB = v1;
+				psl[numLinesFound].NormalB = n1;
+				numLinesFound++;
+			}
+			
+			if(planeResult2 * planeResult3 <= 0.0f && numLinesFound < 2 && planeResult2 != planeResult3)
+			{
+				//we can use this one, only if no other was used already, but must be checked
+				psl[numLinesFound].PointA = v3;
+				psl[numLinesFound].NormalA = n2;
+				psl[numLinesFound].PointB = v1;
+				psl[numLinesFound].NormalB = n1;
+				numLinesFound++;
+			}
+			
+			if(numLinesFound == 1)
+			{
+				//this is bad, cause it means that we hit a corner...
+				//problem is...we couldn't write an else condition, cause at prime numbered spacings,
+				//we hit this extreme instead (no lines found)
+			}
+			
+			//now check all lines
+			float intersectTest;
+			// Both slots are used even when fewer than two edges were found.
+			for(int i = 0; i < 2; i++)
+			{
+				psl[i].TestPoint = Plane.IntersectLine(plane, psl[i].PointA, psl[i].PointB);
+				intersectTest = (psl[i].TestPoint - psl[i].PointA).Length() / (psl[i].PointB - psl[i].PointA).Length();
+				psl[i].InterpolatedResult = Vector3.Lerp(psl[i].NormalA, psl[i].NormalB, intersectTest);
+			}
+			
+			Vector3 t1 = location - psl[0].TestPoint;
+			Vector3 t2 = psl[1].TestPoint - psl[0].TestPoint;
+			
+			// Fraction of the way from the first edge point to the second, used as the final lerp
+			// weight.
+			float distanceToB = t1.Length() / t2.Length();
+
+			return Vector3.Lerp(psl[0].InterpolatedResult, psl[1].InterpolatedResult, distanceToB);
+		}
+		
+		public void Raise(float x, float y, float amount, float radius)
+		{
+		}
+	}
+}
