@@ -264,6 +264,29 @@ namespace World
 			screen.device.SamplerState[1].AddressU = Microsoft.DirectX.Direct3D.TextureAddress.Wrap;
 			screen.device.SamplerState[1].AddressV = Microsoft.DirectX.Direct3D.TextureAddress.Wrap;
 		}
+		/// <summary>
+		/// One quad at sea level over the whole terrain, mid-grey with some alpha, the textures
+		/// repeating once a leaf of 16 cells.
+		/// </summary>
+		private void DrawWaterGeometry()
+		{
+			float w = tums.Width*tums.Spacing;
+			float h = tums.Height*tums.Spacing;
+			float tu = tums.Width/16.0f;
+			float tv = tums.Height/16.0f;
+			int color = System.Drawing.Color.FromArgb(160, 128, 128, 128).ToArgb();
+
+			WaterVertex[] quad = new WaterVertex[4];
+			quad[0].v = new Vector3(0, seaLevel, 0);	quad[0].tu = 0;		quad[0].tv = 0;
+			quad[1].v = new Vector3(w, seaLevel, 0);	quad[1].tu = tu;	quad[1].tv = 0;
+			quad[2].v = new Vector3(0, seaLevel, h);	quad[2].tu = 0;		quad[2].tv = tv;
+			quad[3].v = new Vector3(w, seaLevel, h);	quad[3].tu = tu;	quad[3].tv = tv;
+			for(int i = 0; i < 4; i++)
+				quad[i].color = color;
+
+			screen.LoadIdentity();
+			screen.device.DrawUserPrimitives(Microsoft.DirectX.Direct3D.PrimitiveType.TriangleStrip, 2, quad);
+		}
 
 	}
 }

@@ -28,6 +28,125 @@ namespace World
 			refTM = TM;
 			refScreen = screen;
 		}
+		/// <summary>
+		/// A node of NodeIndexWidth cells or fewer is a leaf with its own buffers; a larger one splits
+		/// at its midpoints.
+		/// </summary>
+		public void BuildTree(int level, WorldManager tm, TNode parent, int x1, int y1, int x2, int y2)
+		{
+			parentRef = parent;
+			X1 = x1; Y1 = y1; X2 = x2; Y2 = y2;
+			if(Width <= tm.NodeIndexWidth && Height <= tm.NodeIndexHeight)
+				InitDeviceObjects();
+			else
+			{
+				int mx = (x1+x2)/2, my = (y1+y2)/2;
+				NW = new TNode(tm, refScreen);
+				NE = new TNode(tm, refScreen);
+				SW = new TNode(tm, refScreen);
+				SE = new TNode(tm, refScreen);
+				NW.BuildTree(level+1, tm, this, x1, y1, mx, my);
+				NE.BuildTree(level+1, tm, this, mx, y1, x2, my);
+				SW.BuildTree(level+1, tm, this, x1, my, mx, y2);
+				SE.BuildTree(level+1, tm, this, mx, my, x2, y2);
+			}
+			UpdateBounds();
+		}
+		/// <summary>
+		/// Carries height edits to every leaf's vertices and normals, and the boxes follow.
+		/// </summary>
+		public void Refresh()
+		{
+			if(NW == null)
+				RefreshDeviceObjects();
+			else
+			{
+				NW.Refresh();
+				NE.Refresh();
+				SW.Refresh();
+				SE.Refresh();
+			}
+			UpdateBounds();
+		}
+		private float VertexHeight(int i, int j)
+		{
+			if(i<refTM.Width && j<refTM.Height)
+				return refTM.HeightMap[i+j*refTM.Width];
+			return 0.0f;
+		}
+		private void UpdateBounds()
+		{
+			float low = float.MaxValue, high = float.MinValue;
+			if(NW == null)
+			{
+				for(int j=Y1;j<=Y2;j++)
+					for(int i=X1;i<=X2;i++)
+					{
+						low = Math.Min(low, VertexHeight(i,j));
+						high = Math.Max(high, VertexHeight(i,j));
+					}
+			}
+			else
+				foreach(TNode n in new TNode[] { NW, NE, SW, SE })
+				{
+					low = Math.Min(low, n.min.Y);
+					high = Math.Max(high, n.max.Y);
+				}
+			min = new Vector3(X1*refTM.Spacing, low, Y1*refTM.Spacing);
+			max = new Vector3(X2*refTM.Spacing, high, Y2*refTM.Spacing);
+		}
+		/// <summary>
+		/// The nearest point where the segment from origin to origin+direction meets the node's
+		/// triangles.
+		/// </summary>
+		public bool Intersect(Vector3 origin, Vector3 direction, out Vector3 hitLocation)
+		{
+			float nearest = 1.0f;
+			bool found = NearestHit(origin, direction, ref nearest);
+			hitLocation = origin + direction*nearest;
+			return found;
+		}
+		private bool NearestHit(Vector3 origin, Vector3 direction, ref float nearest)
+		{
+			float t0 = 0, t1 = nearest;
+			if(!Slab(origin.X, direction.X, min.X, max.X, ref t0, ref t1) ||
+				!Slab(origin.Y, direction.Y, min.Y, max.Y, ref t0, ref t1) ||
+				!Slab(origin.Z, direction.Z, min.Z, max.Z, ref t0, ref t1))
+				return false;
+
+			bool found = false;
+			if(NW == null)
+			{
+				float s = refTM.Spacing;
+				for(int j=Y1;j<Y2;j++)
+					for(int i=X1;i<X2;i++)
+					{
+						// the two triangles of the cell, as the shared index buffer has them
+						Vector3 a = new Vector3(i*s, VertexHeight(i,j), j*s);
+						Vector3 b = new Vector3(i*s, VertexHeight(i,j+1), (j+1)*s);
+						Vector3 c = new Vector3((i+1)*s, VertexHeight(i+1,j), j*s);
+						Vector3 d = new Vector3((i+1)*s, VertexHeight(i+1,j+1), (j+1)*s);
+						found |= MathLib.Intersection.RayTriangle(origin, direction, a, b, c, ref nearest);
+						found |= MathLib.Intersection.RayTriangle(origin, direction, c, b, d, ref nearest);
+					}
+			}
+			else
+				foreach(TNode n in new TNode[] { NW, NE, SW, SE })
+					found |= n.NearestHit(origin, direction, ref nearest);
+			return found;
+		}
+		/// <summary>
+		/// Narrows [t0, t1] to where the segment lies between lo and hi on one axis.
+		/// </summary>
+		private static bool Slab(float o, float d, float lo, float hi, ref float t0, ref float t1)
+		{
+			if(d == 0)
+				return o >= lo && o <= hi;
+			float ta = (lo-o)/d, tb = (hi-o)/d;
+			t0 = Math.Max(t0, Math.Min(ta, tb));
+			t1 = Math.Min(t1, Math.Max(ta, tb));
+			return t0 <= t1;
+		}
 		private bool InitDeviceObjects()
 		{
 			CreateGeom();

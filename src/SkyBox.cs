@@ -219,5 +219,47 @@ namespace World
 
             tw.WriteEndElement();
         }
+
+        /// <summary>
+        /// Quads of a box about the origin, in Direction order, facing inwards.
+        /// </summary>
+        private static readonly SkyVertex[][] faces = {
+            Face(new Vector3(0, 0, 1), new Vector3(1, 0, 0), new Vector3(0, 1, 0)),
+            Face(new Vector3(1, 0, 0), new Vector3(0, 0, -1), new Vector3(0, 1, 0)),
+            Face(new Vector3(0, 0, -1), new Vector3(-1, 0, 0), new Vector3(0, 1, 0)),
+            Face(new Vector3(-1, 0, 0), new Vector3(0, 0, 1), new Vector3(0, 1, 0)),
+            Face(new Vector3(0, 1, 0), new Vector3(-1, 0, 0), new Vector3(0, 0, 1)),
+            Face(new Vector3(0, -1, 0), new Vector3(1, 0, 0), new Vector3(0, 0, 1)) };
+
+        private static SkyVertex[] Face(Vector3 centre, Vector3 right, Vector3 up)
+        {
+            float size = 10.0f;
+            return new SkyVertex[] {
+                new SkyVertex((centre - right + up) * size, 0, 0),
+                new SkyVertex((centre + right + up) * size, 1, 0),
+                new SkyVertex((centre - right - up) * size, 0, 1),
+                new SkyVertex((centre + right - up) * size, 1, 1) };
+        }
+
+        /// <summary>
+        /// Draws the faces centred on the camera without writing depth, so the scene drawn after
+        /// covers them.
+        /// </summary>
+        public void Draw(Camera3D cam)
+        {
+            screenRef.device.RenderState.ZBufferWriteEnable = false;
+            screenRef.device.VertexFormat = SkyVertex.Format;
+            screenRef.Push();
+            screenRef.LoadMatrix(Matrix.Translation(cam.Position));
+
+            for (int i = 0; i < 6; i++)
+            {
+                screenRef.SetTexture(0, textureList[i]);
+                screenRef.device.DrawUserPrimitives(PrimitiveType.TriangleStrip, 2, faces[i]);
+            }
+
+            screenRef.Pop();
+            screenRef.device.RenderState.ZBufferWriteEnable = true;
+        }
     }
 }

@@ -81,6 +81,11 @@ namespace World
 			IProgressIndicator progress
 		)
         {
+            Init(screen, tm, desc, progress);
+        }
+
+        private void Init(ScreenManager screen, WorldManager tm, TerrainLayerDesc desc, IProgressIndicator progress)
+        {
 			name = desc.name;
 			baseTexture = screen.TM.ReserveSpace(desc.textureName);
 			TM = tm;
@@ -323,6 +328,7 @@ namespace World
 
         public void ReadFile( FileStream fs, System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bin )
         {
+            Init( screenRef, TM, (TerrainLayerDesc) bin.Deserialize( fs ), null );
         }
 
         public void WriteFile( FileStream fs, System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bin )

@@ -14,18 +14,44 @@ namespace World
 	public partial class HeightMap
 	{
 		private int width = 0;
-		private int Width
+		public int Width
 		{
 			get{ return width;}
 		}
 		private int height = 0;
-		private int Height
+		public int Height
 		{
 			get{ return height;}
 		}
 		
 		float[] heightMap = null;
 		Vector3[] normalBuffer = null;
+		
+		/// <summary>
+		/// A flat map: every height is zero and every normal points straight up.
+		/// </summary>
+		public HeightMap(int width, int height)
+		{
+			this.width = width;
+			this.height = height;
+			
+			heightMap = new float[width*height];
+			normalBuffer = new Vector3[width*height];
+			for(int i = 0; i < normalBuffer.Length; i++)
+				normalBuffer[i] = new Vector3(0,1,0);
+		}
+		
+		/// <summary>
+		/// The map's own arrays, not copies, so the quadtree's normals land where the queries read them.
+		/// </summary>
+		public float[] Heights
+		{
+			get{ return heightMap;}
+		}
+		public Vector3[] Normals
+		{
+			get{ return normalBuffer;}
+		}
 		
 		/// <summary>
 		/// Makes a deep copy of the source's heights and normals.
@@ -180,8 +206,78 @@ namespace World
 			return Vector3.Lerp(psl[0].InterpolatedResult, psl[1].InterpolatedResult, distanceToB);
 		}
 		
+		/// <summary>
+		/// The three world-space corners of the grid triangle under (wx, wy), then their normals in the
+		/// same order. Cells are split as the quadtree's index buffer splits them, and a position
+		/// outside the map takes the nearest edge cell.
+		/// </summary>
+		public Vector3[] GetTriangleAtPosition(float wx, float wy, float spacing)
+		{
+			float gx = wx/spacing;
+			float gy = wy/spacing;
+			int i = Math.Max(0, Math.Min(width-2, (int)Math.Floor(gx)));
+			int j = Math.Max(0, Math.Min(height-2, (int)Math.Floor(gy)));
+			
+			int[] cx, cy;
+			if((gx-i) + (gy-j) < 1.0f)
+			{
+				cx = new int[] { i, i, i+1 };
+				cy = new int[] { j, j+1, j };
+			}
+			else
+			{
+				cx = new int[] { i+1, i, i+1 };
+				cy = new int[] { j, j+1, j+1 };
+			}
+			
+			Vector3[] tri = new Vector3[6];
+			for(int k = 0; k < 3; k++)
+			{
+				tri[k] = new Vector3(cx[k]*spacing, GetHeight(cx[k], cy[k]), cy[k]*spacing);
+				tri[k+3] = GetNormal(cx[k], cy[k]);
+			}
+			return tri;
+		}
+		
+		/// <summary>
+		/// The height of the grid triangle under (wx, wy), with its unit face normal, pointing up.
+		/// </summary>
+		public float GetHeightAtPosition(float wx, float wy, float spacing, out Vector3 normal)
+		{
+			Vector3[] tri = GetTriangleAtPosition(wx, wy, spacing);
+			
+			normal = Vector3.Cross(tri[1]-tri[0], tri[2]-tri[0]);
+			normal.Normalize();
+			
+			return tri[0].Y - (normal.X*(wx-tri[0].X) + normal.Z*(wy-tri[0].Z))/normal.Y;
+		}
+		
+		/// <summary>
+		/// In grid coordinates: each height within radius of (x, y) goes up by amount*(1 - d^2/radius^2);
+		/// a negative amount lowers.
+		/// </summary>
 		public void Raise(float x, float y, float amount, float radius)
 		{
+			for(int j = Math.Max(0, (int)Math.Ceiling(y-radius)); j <= Math.Min(height-1, (int)(y+radius)); j++)
+				for(int i = Math.Max(0, (int)Math.Ceiling(x-radius)); i <= Math.Min(width-1, (int)(x+radius)); i++)
+				{
+					float dist = (i-x)*(i-x) + (j-y)*(j-y);
+					if(dist < radius*radius)
+						heightMap[i+j*width] += amount*(1.0f - dist/(radius*radius));
+				}
 		}
+	}
+	
+	/// <summary>
+	/// One triangle edge crossed by GetSmoothedNormal's cutting plane.
+	/// </summary>
+	public struct PhongShadedLine
+	{
+		public Vector3 PointA;
+		public Vector3 NormalA;
+		public Vector3 PointB;
+		public Vector3 NormalB;
+		public Vector3 TestPoint;
+		public Vector3 InterpolatedResult;
 	}
 }

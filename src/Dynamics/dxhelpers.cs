@@ -5,8 +5,8 @@ namespace World.Dynamics
 	public class DxHelpers
 	{
 		/// <summary>
-		/// Only the 3x3 rotation is copied; the translation row and M44 are zero, so the result is
-		/// not a full affine transform.
+		/// Only the 3x3 rotation is copied; the translation row is zero and M44 is one, so the result
+		/// is a pure rotation.
 		/// </summary>
 		public static Microsoft.DirectX.Matrix Ode2DxMatrix(Ode.Matrix3 m)
 		{
@@ -14,7 +14,7 @@ namespace World.Dynamics
 			o.M11 = (float)m.m11;	o.M12 = (float)m.m12;	o.M13 = (float)m.m13;	o.M14 = 0.0f;
 			o.M21 = (float)m.m21;	o.M22 = (float)m.m22;	o.M23 = (float)m.m23;	o.M24 = 0.0f;
 			o.M31 = (float)m.m31;	o.M32 = (float)m.m32;	o.M33 = (float)m.m33;	o.M34 = 0.0f;
-			o.M41 = 0.0f;			o.M42 = 0.0f;			o.M43 = 0.0f;			o.M44 = 0.0f;
+			o.M41 = 0.0f;			o.M42 = 0.0f;			o.M43 = 0.0f;			o.M44 = 1.0f;
 			
 			return o;
 		}
