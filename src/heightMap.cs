@@ -200,8 +200,9 @@ namespace World
 			Vector3 t2 = psl[1].TestPoint - psl[0].TestPoint;
 			
 			// Fraction of the way from the first edge point to the second, used as the final lerp
-			// weight.
-			float distanceToB = t1.Length() / t2.Length();
+			// weight. When the plane passes through a lone corner both edge points are that corner,
+			// and so is the result.
+			float distanceToB = t2.Length() > 0 ? t1.Length() / t2.Length() : 0;
 
 			return Vector3.Lerp(psl[0].InterpolatedResult, psl[1].InterpolatedResult, distanceToB);
 		}

@@ -38,8 +38,16 @@ namespace Microsoft.DirectX.Direct3D
 				Lights[i] = new Light();
 		}
 
+		private Texture[] textures = new Texture[8];
+
 		public void SetTexture(int stage, Texture texture)
 		{
+			textures[stage] = texture;
+		}
+
+		public Texture GetTexture(int stage)
+		{
+			return textures[stage];
 		}
 
 		public void SetStreamSource(int streamNumber, VertexBuffer streamData, int offsetInBytes)
