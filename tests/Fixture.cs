@@ -6,6 +6,9 @@ using Microsoft.DirectX;
 using MOBLoader;
 using ScreenLib;
 
+// The editor runs the world on one thread, and the Ode replacement keeps its geoms in one table.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace World.Tests
 {
 	static class Fixture
