@@ -210,14 +210,15 @@ namespace World
 		/// <summary>
 		/// The three world-space corners of the grid triangle under (wx, wy), then their normals in the
 		/// same order. Cells are split as the quadtree's index buffer splits them, and a position
-		/// outside the map takes the nearest edge cell.
+		/// outside the quadtree's cells takes the nearest edge cell. As in the quadtree, a corner
+		/// past the map has height 0 and normal (0, 1, 0).
 		/// </summary>
 		public Vector3[] GetTriangleAtPosition(float wx, float wy, float spacing)
 		{
 			float gx = wx/spacing;
 			float gy = wy/spacing;
-			int i = Math.Max(0, Math.Min(width-2, (int)Math.Floor(gx)));
-			int j = Math.Max(0, Math.Min(height-2, (int)Math.Floor(gy)));
+			int i = Math.Max(0, Math.Min(width-1, (int)Math.Floor(gx)));
+			int j = Math.Max(0, Math.Min(height-1, (int)Math.Floor(gy)));
 			
 			int[] cx, cy;
 			if((gx-i) + (gy-j) < 1.0f)
@@ -234,8 +235,9 @@ namespace World
 			Vector3[] tri = new Vector3[6];
 			for(int k = 0; k < 3; k++)
 			{
-				tri[k] = new Vector3(cx[k]*spacing, GetHeight(cx[k], cy[k]), cy[k]*spacing);
-				tri[k+3] = GetNormal(cx[k], cy[k]);
+				bool inMap = cx[k] < width && cy[k] < height;
+				tri[k] = new Vector3(cx[k]*spacing, inMap ? GetHeight(cx[k], cy[k]) : 0.0f, cy[k]*spacing);
+				tri[k+3] = inMap ? GetNormal(cx[k], cy[k]) : new Vector3(0,1,0);
 			}
 			return tri;
 		}
