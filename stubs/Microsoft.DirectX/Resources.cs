@@ -29,7 +29,6 @@ namespace Microsoft.DirectX.Direct3D
 	{
 		public int Width;
 		public int Height;
-		public Format Format;
 	}
 
 	/// <summary>
@@ -40,7 +39,6 @@ namespace Microsoft.DirectX.Direct3D
 	{
 		private int width;
 		private int height;
-		private Format format;
 		private byte[] memory;
 		private Array lockedArray;
 
@@ -50,7 +48,6 @@ namespace Microsoft.DirectX.Direct3D
 		{
 			this.width = width;
 			this.height = height;
-			this.format = format;
 			memory = new byte[width * height * (format == Format.V8U8 ? 2 : 4)];
 		}
 
@@ -59,7 +56,6 @@ namespace Microsoft.DirectX.Direct3D
 			SurfaceDescription d = new SurfaceDescription();
 			d.Width = Math.Max(1, width >> level);
 			d.Height = Math.Max(1, height >> level);
-			d.Format = format;
 			return d;
 		}
 

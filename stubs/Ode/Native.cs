@@ -53,7 +53,6 @@ namespace Ode
 		[DllImport(Lib)] internal static extern void dBodyEnable(IntPtr body);
 		[DllImport(Lib)] internal static extern void dBodyDisable(IntPtr body);
 		[DllImport(Lib)] internal static extern void dBodySetPosition(IntPtr body, double x, double y, double z);
-		[DllImport(Lib)] internal static extern IntPtr dBodyGetPosition(IntPtr body);
 		[DllImport(Lib)] internal static extern void dBodySetMass(IntPtr body, double[] mass);
 		[DllImport(Lib)] internal static extern void dBodyAddForce(IntPtr body, double fx, double fy, double fz);
 		[DllImport(Lib)] internal static extern int dAreConnected(IntPtr b1, IntPtr b2);

@@ -214,11 +214,6 @@ namespace Ode
 
 		public Vector3 Position
 		{
-			get
-			{
-				double[] p = Native.Read(Native.dBodyGetPosition(Handle), 3);
-				return new Vector3(p[0], p[1], p[2]);
-			}
 			set { Native.dBodySetPosition(Handle, value.X, value.Y, value.Z); }
 		}
 

@@ -53,17 +53,9 @@ namespace Ode
 	[Flags]
 	public enum SurfaceMode
 	{
-		Mu2 = 0x001,
-		FDir1 = 0x002,
 		Bounce = 0x004,
 		SoftERP = 0x008,
-		SoftCFM = 0x010,
-		Motion1 = 0x020,
-		Motion2 = 0x040,
-		MotionN = 0x080,
-		Slip1 = 0x100,
-		Slip2 = 0x200,
-		Rolling = 0x400
+		SoftCFM = 0x010
 	}
 
 	// dContactGeom: pos and normal are dVector3s (four doubles each).
