@@ -27,48 +27,52 @@ namespace World
 		public void ImportListFromMOB(string filename)
 		{
 			FileStream file = File.OpenRead(filename);
-			
-			// The first int is a magic number identifying the file kind; any other value rejects
-			// the file.
-			int fileType = (int)FileSerializer.ReadStruct(file, typeof(int));
-			if(fileType != 1329869901)
-				throw new FileLoadException("Bad file type: " + filename);
-				
-			int totalRegisteredObjects = (int)FileSerializer.ReadStruct(file, typeof(int));
-			// The entity count is read only to move the stream past the header; this method never
-			// reads the entity records.
-			int totalEntObjects = (int)FileSerializer.ReadStruct(file, typeof(int));
-			
-			byte[] str = new byte[128];
-			string tempStr = "";
-			bool invalid = false;
-			
-			for(int i = 0; i < totalRegisteredObjects; i++)
+			try
 			{
-				// Each type name is a fixed 128-byte field, null-terminated if shorter; characters
-				// that are invalid in paths are dropped.
-				file.Read(str, 0, 128);
-				tempStr = "";
-				for(int k = 0; k < 128; k++)
-				{
-					if(str[k] == '\0')
-					{
-						break;
-					}
-					
-					invalid = false;
-					foreach(char test in Path.InvalidPathChars)
-						if(str[k] == test) invalid = true;
-					
-					if(!invalid)
-						tempStr += (char)str[k];
-				}
-
-				// Throws if the same name appears twice or is already in the list.
-				typeList.Add(tempStr, new EntityType(tempStr));
-			}
+				// The first int is a magic number identifying the file kind; any other value rejects
+				// the file.
+				int fileType = (int)FileSerializer.ReadStruct(file, typeof(int));
+				if(fileType != 1329869901)
+					throw new FileLoadException("Bad file type: " + filename);
+				
+				int totalRegisteredObjects = (int)FileSerializer.ReadStruct(file, typeof(int));
+				// The entity count is read only to move the stream past the header; this method never
+				// reads the entity records.
+				int totalEntObjects = (int)FileSerializer.ReadStruct(file, typeof(int));
 			
-			file.Close();
+				byte[] str = new byte[128];
+				string tempStr = "";
+				bool invalid = false;
+			
+				for(int i = 0; i < totalRegisteredObjects; i++)
+				{
+					// Each type name is a fixed 128-byte field, null-terminated if shorter; characters
+					// that are invalid in paths are dropped.
+					file.Read(str, 0, 128);
+					tempStr = "";
+					for(int k = 0; k < 128; k++)
+					{
+						if(str[k] == '\0')
+						{
+							break;
+						}
+					
+						invalid = false;
+						foreach(char test in Path.InvalidPathChars)
+							if(str[k] == test) invalid = true;
+					
+						if(!invalid)
+							tempStr += (char)str[k];
+					}
+
+					// Throws if the same name appears twice or is already in the list.
+					typeList.Add(tempStr, new EntityType(tempStr));
+				}
+			}
+			finally
+			{
+				file.Close();
+			}
 		}
 		
 		public EntityType AddType(string filename)
@@ -100,62 +104,66 @@ namespace World
 		public void ImportMOB(string filename, WorldManager wm, ScreenManager screen)
 		{
 			FileStream file = File.OpenRead(filename);
-			
-			int fileType = (int)FileSerializer.ReadStruct(file, typeof(int));
-			if(fileType != 1329869901)
-				throw new FileLoadException("Bad file type: " + filename);
-				
-			int totalRegisteredObjects = (int)FileSerializer.ReadStruct(file, typeof(int));
-			int totalEntObjects = (int)FileSerializer.ReadStruct(file, typeof(int));
-			
-			ArrayList types = new ArrayList();
-			
-			byte[] str = new byte[128];
-			string tempStr = "";
-			bool invalid = false;
-			
-			for(int i = 0; i < totalRegisteredObjects; i++)
+			try
 			{
-				file.Read(str, 0, 128);
-				tempStr = "";
-				for(int k = 0; k < 128; k++)
+				int fileType = (int)FileSerializer.ReadStruct(file, typeof(int));
+				if(fileType != 1329869901)
+					throw new FileLoadException("Bad file type: " + filename);
+				
+				int totalRegisteredObjects = (int)FileSerializer.ReadStruct(file, typeof(int));
+				int totalEntObjects = (int)FileSerializer.ReadStruct(file, typeof(int));
+			
+				ArrayList types = new ArrayList();
+			
+				byte[] str = new byte[128];
+				string tempStr = "";
+				bool invalid = false;
+			
+				for(int i = 0; i < totalRegisteredObjects; i++)
 				{
-					if(str[k] == '\0')
+					file.Read(str, 0, 128);
+					tempStr = "";
+					for(int k = 0; k < 128; k++)
 					{
-						break;
+						if(str[k] == '\0')
+						{
+							break;
+						}
+					
+						invalid = false;
+						foreach(char test in Path.InvalidPathChars)
+							if(str[k] == test) invalid = true;
+					
+						if(!invalid)
+							tempStr += (char)str[k];
 					}
-					
-					invalid = false;
-					foreach(char test in Path.InvalidPathChars)
-						if(str[k] == test) invalid = true;
-					
-					if(!invalid)
-						tempStr += (char)str[k];
+				
+					EntityType t = new EntityType(tempStr);
+				
+					typeList.Add(tempStr, t);
+				
+					types.Add(t);
 				}
-				
-				EntityType t = new EntityType(tempStr);
-				
-				typeList.Add(tempStr, t);
-				
-				types.Add(t);
+			
+				FileEntObject e = new FileEntObject();
+			
+				for(int i = 0; i < totalEntObjects; i++)
+				{
+					e = (FileEntObject)FileSerializer.ReadStruct(file, typeof(FileEntObject));
+					// Each record's Type is an index into the types read from this file, in file
+					// order.
+					wm.Scene.AddEnt( (EntityType)types[(int)e.Type],
+						new Vector3(e.x*wm.Width*wm.Spacing,  0, (1-e.y)*wm.Height*wm.Spacing),
+						new Vector3( 0,e.yaw * (float)(Math.PI/180.0f),0) );
+				}			
+			
+				types.Clear();
+				types = null;
 			}
-			
-			FileEntObject e = new FileEntObject();
-			
-			for(int i = 0; i < totalEntObjects; i++)
+			finally
 			{
-				e = (FileEntObject)FileSerializer.ReadStruct(file, typeof(FileEntObject));
-				// Each record's Type is an index into the types read from this file, in file
-				// order.
-				wm.Scene.AddEnt( (EntityType)types[(int)e.Type],
-					new Vector3(e.x*wm.Width*wm.Spacing,  0, (1-e.y)*wm.Height*wm.Spacing),
-					new Vector3( 0,e.yaw * (float)(Math.PI/180.0f),0) );
-			}			
-			
-			types.Clear();
-			types = null;
-			
-			file.Close();
+				file.Close();
+			}
 		}
 		
 		/// <summary>

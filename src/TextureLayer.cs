@@ -154,7 +154,7 @@ namespace World
             // painting switches to linear.
             alphaMask.DXT.AutoGenerateFilterType = TextureFilter.Point;
             uint [,] data = (uint [,]) alphaMask.DXT.LockRectangle( typeof(uint), 0, LockFlags.None,
-                new int[2] { alphaWidth,alphaHeight } );
+                new int[2] { alphaHeight,alphaWidth } );
 
 
             SurfaceDescription desc = alphaMask.DXT.GetLevelDescription(0);
@@ -247,7 +247,7 @@ namespace World
         {
             alphaMask.DXT.AutoGenerateFilterType = TextureFilter.Linear;
             uint [,] data = (uint [,]) alphaMask.DXT.LockRectangle( typeof(uint), 0, LockFlags.None,
-                new int[2] { alphaWidth,alphaHeight } );
+                new int[2] { alphaHeight,alphaWidth } );
 
 
             for (int y = 0; y < alphaHeight; y++)
@@ -289,8 +289,8 @@ namespace World
                     // Clamps the brush box to the mask; a zero radius gives an empty box.
                     if (tx0 < 0) tx0 = 0;
                     if (ty0 < 0) ty0 = 0;
-                    if (tx1 >= alphaWidth) tx1 = alphaWidth-1;
-                    if (ty1 >= alphaHeight) ty1 = alphaHeight-1;
+                    if (tx1 > alphaWidth) tx1 = alphaWidth;
+                    if (ty1 > alphaHeight) ty1 = alphaHeight;
 
                     for (int cy = ty0; cy < ty1; cy++)
                     {
@@ -339,7 +339,7 @@ namespace World
 
         public void WriteData( string filename )
         {
-            FileStream fs = File.OpenWrite(filename); 
+            FileStream fs = File.Create(filename); 
             // One alpha byte per pixel, row-major, with no header; the reader must already know
             // the width and height.
             for (int i = 0; i < alphaWidth*alphaHeight; i++)

@@ -132,9 +132,12 @@ namespace World
 			Vector3 planeNormal = new Vector3(1,0,0);
 			//get height at our spot, so we can get a point to plug into our planeNormal so we
 			//can compute the plane
+			//the spot is kept within the triangle's x range (v3 to v1), so the plane crosses two
+			//of its edges even where wx/spacing rounds into the next cell or wx lies past the map
 			Vector3 ret;
-			float newY = this.GetHeightAtPosition(wx, wy, spacing, out ret);
-			Vector3 location = new Vector3(wx, newY, wy); 
+			float lx = Math.Max(v3.X, Math.Min(v1.X, wx));
+			float newY = this.GetHeightAtPosition(lx, wy, spacing, out ret);
+			Vector3 location = new Vector3(lx, newY, wy); 
 			plane = Plane.FromPointNormal(location,planeNormal);
 			
 			//compute the signed distance of each triangle point to the plane, so we
@@ -181,14 +184,12 @@ namespace World
 			
 			if(numLinesFound == 1)
 			{
-				//this is bad, cause it means that we hit a corner...
-				//problem is...we couldn't write an else condition, cause at prime numbered spacings,
-				//we hit this extreme instead (no lines found)
+				//cannot happen: the spot lies within the triangle's x range, so two edges are found
 			}
 			
 			//now check all lines
 			float intersectTest;
-			// Both slots are used even when fewer than two edges were found.
+			// Both slots are filled, as two edges are always found.
 			for(int i = 0; i < 2; i++)
 			{
 				psl[i].TestPoint = Plane.IntersectLine(plane, psl[i].PointA, psl[i].PointB);

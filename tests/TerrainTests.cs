@@ -83,6 +83,8 @@ namespace World.Tests
 			Vector3 half = h.GetSmoothedNormal(1, 0.6f, 2);
 			Assert.Equal(new float[] { 0.5f, 0.5f, 0 }, new float[] { half.X, half.Y, half.Z }, new FloatNear());
 			Assert.Equal(new Vector3(1, 0, 0), h.GetSmoothedNormal(4, 14, 2));
+			// 3.3/1.1 rounds up to 3 though 3.3 lies below cell 3's first point, 3*1.1
+			Assert.Equal(new Vector3(1, 0, 0), h.GetSmoothedNormal(3.3f, 1, 1.1f));
 
 			h.Raise(4, 4, 3, 3);
 			Assert.Equal(new float[] { 3, 3*(1 - 4/9f), 0 }, new float[] { h.GetHeight(4, 4), h.GetHeight(6, 4), h.GetHeight(7, 4) }, new FloatNear());

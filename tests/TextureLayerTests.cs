@@ -13,9 +13,9 @@ namespace World.Tests
 	{
 		WorldManager wm = Fixture.FlatWorld();
 
-		TextureLayer Layer(string name, TexGen rule, int size = 64)
+		TextureLayer Layer(string name, TexGen rule, int w = 64, int h = 64)
 		{
-			return new TextureLayer(wm.ScreenRef, wm, name, size, size, wm.ScreenRef.TM.ReserveSpace(@"..\base\art\land\water.bmp"), rule, false, null, 0);
+			return new TextureLayer(wm.ScreenRef, wm, name, w, h, wm.ScreenRef.TM.ReserveSpace(@"..\base\art\land\water.bmp"), rule, false, null, 0);
 		}
 
 		uint DeviceTexel(TextureLayer layer, int x, int y)
@@ -42,8 +42,11 @@ namespace World.Tests
 			Assert.Equal(242, slope.AlphaMap[40+10*64].A);
 			Assert.Equal((uint)slope.AlphaMap[40+10*64].ToArgb(), DeviceTexel(slope, 40, 10));
 			// a mask larger than the terrain: pixel (4x, 4y) lies over the map's point (x, y)
-			TextureLayer fine = Layer("fine", TexGen.Slope, 256);
+			TextureLayer fine = Layer("fine", TexGen.Slope, 256, 256);
 			Assert.Equal(new int[] { 0, 242 }, new int[] { fine.AlphaMap[40+40*256].A, fine.AlphaMap[160+40*256].A });
+			// a mask wider than it is high keeps its pixels where the square one has them
+			TextureLayer wide = Layer("wide", TexGen.Slope, 64, 32);
+			Assert.Equal((uint)slope.AlphaMap[40+10*64].ToArgb(), DeviceTexel(wide, 40, 10));
 			Assert.Equal(new int[] { 255, 254, 0 }, new int[] { water.AlphaMap[10+10*64].A, water.AlphaMap[35+10*64].A, water.AlphaMap[50+10*64].A });
 			Assert.Equal(255, Layer("base", TexGen.Base).AlphaMap[40+10*64].A);
 			Assert.Equal(0, Layer("paint", TexGen.User).AlphaMap[40+10*64].A);
