@@ -7,7 +7,7 @@ namespace World
 	public partial class Ocean
 	{
 		private ScreenLib.ScreenManager screen;
-		private WorldManager tums;
+		private WorldManager refTM;
 
 		//Water vars
 		private ScreenLib.ScreenTexture waterTexture = null;
@@ -32,7 +32,7 @@ namespace World
 		public Ocean(ScreenLib.ScreenManager s, float sealevel, WorldManager tm)
 		{
 			screen = s;
-			tums = tm;
+			refTM = tm;
 			seaLevel = sealevel;
 			// Zero keeps the refraction offset at nothing until the first Update fills in the
 			// matrix.
@@ -44,7 +44,7 @@ namespace World
 		public Ocean(ScreenLib.ScreenManager s, XmlNode node, WorldManager tm)
 		{
 			screen = s;
-			tums = tm;
+			refTM = tm;
 			foreach(XmlNode n1 in node.ChildNodes)
 			{
 				// Tags are compared in lower case, so any capitalisation loads. An element left
@@ -65,8 +65,7 @@ namespace World
 			bumpMap = new ScreenLib.ScreenTexture(screen, size_x, size_y, Microsoft.DirectX.Direct3D.Format.V8U8, false);
 
 
-			Microsoft.DirectX.Direct3D.Texture tex = null;
-			tex = bumpMap.DXT;
+			Microsoft.DirectX.Direct3D.Texture tex = bumpMap.DXT;
 
 			// Lock the surface to get pixel data
 			int pitch;
@@ -80,8 +79,8 @@ namespace World
 				{
 					// Maps each texel into the range [-0.5, 0.5) so the ripple is centred on the
 					// texture. For example, i = 0 gives -0.5 and i = 256 gives 0.
-					float ti = ((float)i)/(float)(size_x) - 0.5f;
-					float tj = ((float)j)/(float)(size_y) - 0.5f;
+					float ti = (float)i/size_x - 0.5f;
+					float tj = (float)j/size_y - 0.5f;
 	
 					// SINE WAVECREST, FADE AWAY FROM CENTER
 		
@@ -266,14 +265,14 @@ namespace World
 		}
 		/// <summary>
 		/// One quad at sea level over the whole terrain, mid-grey with some alpha, the textures
-		/// repeating once a leaf of 16 cells.
+		/// repeating once a leaf.
 		/// </summary>
 		private void DrawWaterGeometry()
 		{
-			float w = tums.Width*tums.Spacing;
-			float h = tums.Height*tums.Spacing;
-			float tu = tums.Width/16.0f;
-			float tv = tums.Height/16.0f;
+			float w = refTM.Width*refTM.Spacing;
+			float h = refTM.Height*refTM.Spacing;
+			float tu = refTM.Width/(float)refTM.NodeIndexWidth;
+			float tv = refTM.Height/(float)refTM.NodeIndexHeight;
 			int color = System.Drawing.Color.FromArgb(160, 128, 128, 128).ToArgb();
 
 			WaterVertex[] quad = new WaterVertex[4];
