@@ -178,8 +178,8 @@ namespace World
 					vBuffer[index].Tu3 = i*(2.75f)*refTM.TextureScale;
 					vBuffer[index].Tv3 = j*(2.75f)*refTM.TextureScale;
 
-					vBuffer[index].Tu2 = (float)i/(float)refTM.Width;
-					vBuffer[index].Tv2 = (float)j/(float)refTM.Height;
+					vBuffer[index].Tu2 = (float)i/refTM.Width;
+					vBuffer[index].Tv2 = (float)j/refTM.Height;
 
 					vBuffer[index].NX = 0;
 					vBuffer[index].NY = 1;

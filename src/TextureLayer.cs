@@ -168,7 +168,7 @@ namespace World
             // Terrain cells per mask pixel, used on both axes. Example: terrain width 256 and
             // texture 1024 give 0.25, so pixel 400 samples cell 100, at world position 100 *
             // spacing.
-            float factor = (float)tw/texw;
+            float factor = tw/texw;
             float height = 1;
             float altpower = 1;
 

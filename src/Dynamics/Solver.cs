@@ -80,7 +80,7 @@ namespace World.Dynamics
 
         public xVector3 Gravity
         {
-            get { return (xVector3)world.GetGravity(); }
+            get { return world.GetGravity(); }
 
             set { world.SetGravity(value.X, value.Y, value.Z); }
         }

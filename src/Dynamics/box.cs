@@ -47,7 +47,7 @@ namespace World.Dynamics
 			
 			GraphicsStream vertList;
 			// The vertex stream out-parameter is required by Mesh.Box but not used afterwards.
-			baseMesh = Mesh.Box(screen.device, (float)width, (float)height, (float)depth, out vertList);
+			baseMesh = Mesh.Box(screen.device, width, height, depth, out vertList);
 			
 			solverRef = s;
 		}
