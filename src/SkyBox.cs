@@ -32,13 +32,11 @@ namespace World
             get { return textureName[(int)Direction.North]; }
             set 
             {
-                string name = value;
-
-                ScreenTexture t = screenRef.TM.ReserveSpace(name);
+                ScreenTexture t = screenRef.TM.ReserveSpace(value);
                 if (t != null)
                 {
                     textureList[(int)Direction.North] = t;
-                    textureName[(int)Direction.North] = name;
+                    textureName[(int)Direction.North] = value;
                 }
             } 
         }
@@ -47,13 +45,11 @@ namespace World
             get { return textureName[(int)Direction.East]; }
             set
             {
-                string name = value;
-
-                ScreenTexture t = screenRef.TM.ReserveSpace(name);
+                ScreenTexture t = screenRef.TM.ReserveSpace(value);
                 if (t != null)
                 {
                     textureList[(int)Direction.East] = t;
-                    textureName[(int)Direction.East] = name;
+                    textureName[(int)Direction.East] = value;
                 }
             }
         }
@@ -62,13 +58,11 @@ namespace World
             get { return textureName[(int)Direction.South]; }
             set
             {
-                string name = value;
-
-                ScreenTexture t = screenRef.TM.ReserveSpace(name);
+                ScreenTexture t = screenRef.TM.ReserveSpace(value);
                 if (t != null)
                 {
                     textureList[(int)Direction.South] = t;
-                    textureName[(int)Direction.South] = name;
+                    textureName[(int)Direction.South] = value;
                 }
             }
         }
@@ -77,13 +71,11 @@ namespace World
             get { return textureName[(int)Direction.West]; }
             set
             {
-                string name = value;
-
-                ScreenTexture t = screenRef.TM.ReserveSpace(name);
+                ScreenTexture t = screenRef.TM.ReserveSpace(value);
                 if (t != null)
                 {
                     textureList[(int)Direction.West] = t;
-                    textureName[(int)Direction.West] = name;
+                    textureName[(int)Direction.West] = value;
                 }
             }
         }
@@ -92,13 +84,11 @@ namespace World
             get { return textureName[(int)Direction.Up]; }
             set
             {
-                string name = value;
-
-                ScreenTexture t = screenRef.TM.ReserveSpace(name);
+                ScreenTexture t = screenRef.TM.ReserveSpace(value);
                 if (t != null)
                 {
                     textureList[(int)Direction.Up] = t;
-                    textureName[(int)Direction.Up] = name;
+                    textureName[(int)Direction.Up] = value;
                 }
             }
         }
@@ -107,13 +97,11 @@ namespace World
             get { return textureName[(int)Direction.Down]; }
             set
             {
-                string name = value;
-
-                ScreenTexture t = screenRef.TM.ReserveSpace(name);
+                ScreenTexture t = screenRef.TM.ReserveSpace(value);
                 if (t != null)
                 {
                     textureList[(int)Direction.Down] = t;
-                    textureName[(int)Direction.Down] = name;
+                    textureName[(int)Direction.Down] = value;
                 }
             }
         }
