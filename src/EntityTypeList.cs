@@ -11,7 +11,7 @@ using ScreenLib;
 namespace World
 {
 	/// <summary>
-	/// Summary description for EntityType.
+	/// Summary description for EntityTypeList.
 	/// </summary>
 	public class EntityTypeList
 	{
